@@ -1,0 +1,20 @@
+using System;
+
+namespace TerraBrush
+{
+    /// <summary>
+    /// An alphamap texel position.
+    /// </summary>
+    [Serializable]
+    public struct Point
+    {
+        public int x;
+        public int y;
+
+        public Point(int x, int y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+    }
+}
