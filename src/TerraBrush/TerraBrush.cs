@@ -135,7 +135,7 @@ namespace TerraBrush
         {
             if (!Application.isEditor)
             {
-                Destroy(gameObject);
+                Destroy(this);
             }
         }
 
