@@ -220,7 +220,8 @@ public static class Host
             var uvs = new List<Vector2>();
             mesh.GetUVs(0, uvs);
             Color[] colors = mesh.colors;
-            var order = Enumerable.Range(0, mesh.vertexCount).OrderBy(i => t.TransformPoint(mesh.vertices[i]).y).ToArray();
+            Vector3[] vertices = mesh.vertices;
+            var order = Enumerable.Range(0, vertices.Length).OrderBy(i => t.TransformPoint(vertices[i]).y).ToArray();
             Func<int, string> vertex = i => string.Format("uv {0} colour {1}", i < uvs.Count ? uvs[i].ToString() : "none", i < colors.Length ? Get.ColorToHex(colors[i]) : "none");
             line += string.Format(" mesh {0} vertices", mesh.vertexCount);
             if (order.Length > 0)

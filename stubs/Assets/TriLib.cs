@@ -100,7 +100,7 @@ namespace TriLib
                 else if (part[0] == "vt")
                     uvs.Add(new Vector2(number(1), number(2)));
                 else if (part[0] == "g" || (part[0] == "f" && groups.Count == 0))
-                    groups.Add(new KeyValuePair<string, List<string[]>>(part[0] == "g" ? part[1] : "mesh", new List<string[]>()));
+                    groups.Add(new KeyValuePair<string, List<string[]>>(part[0] == "g" && part.Length > 1 ? part[1] : "mesh", new List<string[]>()));
                 if (part[0] == "f")
                     groups.Last().Value.Add(part.Skip(1).ToArray());
             }
