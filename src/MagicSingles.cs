@@ -51,7 +51,6 @@ public static class Get
     /// </summary>
     public static Color HexToColor(string hex)
     {
-        hex = hex.TrimStart('#');
         if (hex.Length == 6)
             hex += "FF";
         Func<int, byte> channel = i => Convert.ToByte(hex.Substring(i * 2, 2), 16);
