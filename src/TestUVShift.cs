@@ -241,8 +241,7 @@ public class TestUVShift : MonoBehaviour
     }
     
     /// <summary>
-    /// Removes the TestUVShift components of current pieces and then builds the saved pieces again
-    /// from the array.
+    /// Removes the current pieces and then builds the saved pieces again from the array.
     /// </summary>
     public static void LoadAll(JSONObject obj)
     {
@@ -250,7 +249,7 @@ public class TestUVShift : MonoBehaviour
         for (int i = objs.Length - 1; i >= 0; --i)
         {
             if (objs[i] != null)
-                Destroy(objs[i]);
+                Destroy(objs[i].gameObject);
         }
         
         if (obj.IsArray)

@@ -162,6 +162,7 @@ public class PieceEditorTests
         Host.Run("click Save");
 
         Session.Play("click ClickedFileDropdown", "click Load", file);
+        Assert.Single(Engine.Objects, go => go.name == "Wall(Clone)");
         TestUVShift loaded = UnityEngine.Object.FindObjectsOfType<TestUVShift>().Single(p => p.prefabName == "Wall" && p.currentRow == 2);
         Assert.Equal(new Vector3(1, 2, 3), loaded.transform.position);
         Assert.Equal(90, loaded.transform.rotation.eulerAngles.y, 3);
