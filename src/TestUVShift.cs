@@ -147,6 +147,7 @@ public class TestUVShift : MonoBehaviour
         // vertex count.
         if (meshInst == null || meshInst != mf.sharedMesh)
         {
+            Destroy(meshInst);
             meshInst = Instantiate(mf.sharedMesh);
             numVerts = meshInst.vertexCount;
             colors = new Color[numVerts];

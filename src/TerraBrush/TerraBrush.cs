@@ -271,6 +271,7 @@ namespace TerraBrush
         {
             if (previewProjector != null)
             {
+                DestroyImmediate(previewProjector.material, true);
                 DestroyImmediate(previewProjector.gameObject, true);
             }
         }
@@ -285,7 +286,7 @@ namespace TerraBrush
                     strengths[y * size + x] = brushTexture.GetPixelBilinear((float)x / size, (float)y / size).a;
                 }
             }
-            CreatePreviewProjector(brushTexture, previewProjector == null || previewProjector.material == null);
+            CreatePreviewProjector(brushTexture, previewProjector == null);
         }
 
         public void Paint(Vector2 mousePosition)
@@ -395,7 +396,7 @@ namespace TerraBrush
 
                 if (reportProgress != null && dy % 20 == 0)
                 {
-                    float progress = (dy + (width % 20) + 1) / (float)height;
+                    float progress = (dy + 1) / (float)height;
                     reportProgress("TerraBrush", "Painting Terrain, Please Wait...", progress);
                 }
             }
