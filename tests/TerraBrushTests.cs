@@ -63,6 +63,9 @@ public class TerraBrushTests
         Assert.Equal(new[] { 0, 1, 2, 3 }, Columns(1));
         Assert.Equal(new[] { 4, 5, 6, 7 }, Columns(0));
 
+        Session.Play(Setup(3, "tb paint 0.5 0.5"));
+        Assert.Equal(new[] { 3, 4, 5 }, Columns(1));
+
         Session.Play(Setup(16, "tb set 1 maxHeight 3", "tb paint 0.5 0.5"));
         Assert.Equal(new[] { 0, 1 }, Columns(1));
 

@@ -298,15 +298,15 @@ namespace TerraBrush
             };
             int radius = size / 2;
             int offset = (size % 2);
-            int x = Mathf.Clamp(p.x - radius + offset, 0, TerrainData.alphamapWidth - 1);
-            int y = Mathf.Clamp(p.y - radius + offset, 0, TerrainData.alphamapHeight - 1);
+            int x = Mathf.Clamp(p.x - radius, 0, TerrainData.alphamapWidth - 1);
+            int y = Mathf.Clamp(p.y - radius, 0, TerrainData.alphamapHeight - 1);
             int xe = Mathf.Clamp(p.x + radius + offset, 0, TerrainData.alphamapWidth);
             int ye = Mathf.Clamp(p.y + radius + offset, 0, TerrainData.alphamapHeight);
             int w = xe - x;
             int h = ye - y;
 
-            int mouseOffsetX = p.x - radius + offset;
-            int mouseOffsetY = p.y - radius + offset;
+            int mouseOffsetX = p.x - radius;
+            int mouseOffsetY = p.y - radius;
             PaintRange(Current, x, y, w, h, mouseOffsetX, mouseOffsetY);
         }
 
