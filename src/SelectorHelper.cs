@@ -9,7 +9,6 @@ using RLD;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using RuntimeInspectorNamespace;
 
