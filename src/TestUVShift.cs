@@ -159,8 +159,8 @@ public class TestUVShift : MonoBehaviour
 
             // Each tile is 1/9 of the atlas; column 3 gives an offset of 3 / 9 = 0.333. Values of
             // 9 or more wrap, so column 10 gives 1 / 9.
-            float cStep = (float) desiredColumn / (float)Columns;
-            float rStep = (float) desiredRow / (float)Columns;
+            float cStep = (float)desiredColumn / Columns;
+            float rStep = (float)desiredRow / Columns;
             cStep -= Mathf.Floor(cStep);
             rStep -= Mathf.Floor(rStep);
             

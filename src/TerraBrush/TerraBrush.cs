@@ -459,8 +459,7 @@ namespace TerraBrush
                 }
                 strength *= Mathf.Pow(Mathf.Clamp01(normalStrength / normalBlendSize), prototype.normalFalloff);
             }
-            strength = Mathf.Clamp01(strength);
-            return strength;
+            return Mathf.Clamp01(strength);
         }
 
         public void RefreshBasemaps()

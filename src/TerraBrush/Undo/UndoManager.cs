@@ -49,8 +49,7 @@ namespace TerraBrush.Undo
         /// </summary>
         public void RecordState()
         {
-            Splatmap[] state = GetState();
-            undoStack.Push(state);
+            undoStack.Push(GetState());
             redoStack.Clear();
         }
 
@@ -60,9 +59,8 @@ namespace TerraBrush.Undo
         /// </summary>
         public void RecordActionEnd()
         {
-            Splatmap[] newState = GetState();
             // Peek returns the same pushed arrays, so XorAll changes the stack entry itself.
-            XorAll(undoStack.Peek(), newState);
+            XorAll(undoStack.Peek(), GetState());
         }
 
         public void Undo()
@@ -112,11 +110,10 @@ namespace TerraBrush.Undo
 
         private Splatmap[] GetState()
         {
-            Splatmap[] state = splatmaps.Select(t => new Splatmap
+            return splatmaps.Select(t => new Splatmap
             {
                 data = t.GetPixels32()
             }).ToArray();
-            return state;
         }
 
         private static Color32 Xor(Color32 a, Color32 b)
