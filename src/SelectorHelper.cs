@@ -286,9 +286,9 @@ public class SelectorHelper : MonoBehaviour
             return;
         lastTimeChangedSelection = Time.time;
         
-        List<GameObject> go = new List<GameObject>();
-        go.Add(runtimeHierarchy.CurrentSelection.gameObject);
-        MonoSingleton<RTObjectSelection>.Get.SetSelectedObjects(go, true);
+        List<GameObject> selection = new List<GameObject>();
+        selection.Add(runtimeHierarchy.CurrentSelection.gameObject);
+        MonoSingleton<RTObjectSelection>.Get.SetSelectedObjects(selection, true);
         // The tint/tile Modifier panel is shown only for selections that carry a TestUVShift in
         // themselves or a child.
         if (runtimeHierarchy.CurrentSelection.gameObject.GetComponentInChildren<TestUVShift>())
